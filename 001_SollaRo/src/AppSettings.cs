@@ -9,6 +9,10 @@ namespace SollaRo
         /// Sent as the app id in the build-number, event-search and simple-events request paths.
         /// </summary>
         public static string AppID = "00000000-0000-0000-0000-000000000000";
+        /// <summary>
+        /// The app's shared secret, base64, that CustomDelegatingHandler signs each request with.
+        /// </summary>
+        public static string APISecretKey = "AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA=";
         public static int AppBuildNumber = 1;
         /// <summary>
         /// Used as the service root when the helper is built without an explicit base.

@@ -10,7 +10,6 @@ using SollaRo.Forms.Views;
 
 namespace SollaRo.Forms
 {
-    [XamlFilePath("App.xaml")]
     public partial class App : Application
 	{
         public static double ScreenWidth;
@@ -22,6 +21,12 @@ namespace SollaRo.Forms
         private static IDebugLogger logger;
         private static IStorageManager storageManager;
         private static IFileHelper fileHelper;
+
+        /// <summary>
+        /// When set, the item details pages take their scripts from this folder instead of the
+        /// personal folder.
+        /// </summary>
+        public static string TestScriptsFolder;
 
         public App ()
 		{

@@ -4,6 +4,7 @@ using Xamarin.Forms.Platform.Android;
 using SollaRo.Forms.Droid.CustomRenderers;
 using SollaRo.Forms.Views;
 
+[assembly: ExportRenderer(typeof(AndroidMapLayout), typeof(InteractiveMapRenderer))]
 
 namespace SollaRo.Forms.Droid.CustomRenderers
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SollaRo.Forms.Models;
 using SollaRo.Forms.ViewModels;
-using SollaRo.Forms.Views.Workshops;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

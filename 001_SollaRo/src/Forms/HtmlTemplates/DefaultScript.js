@@ -1,0 +1,5 @@
+$(function () {
+    $('a').each(function () {
+        if (!$(this).attr('href')) { $(this).hide(); }
+    });
+});

@@ -1,0 +1,7 @@
+namespace SollaRo.Forms.Models
+{
+    public interface IDebugLogger
+    {
+        void Log(string message);
+    }
+}

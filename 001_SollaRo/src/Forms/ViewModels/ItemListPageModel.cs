@@ -1,0 +1,7 @@
+namespace SollaRo.Forms.ViewModels
+{
+    public class ItemListPageModel
+    {
+        public string Title { get; set; }
+    }
+}
