@@ -44,9 +44,11 @@ namespace SollaRo.Launcher
         }
 
         /// <summary>The screen as text, with the alerts on it.</summary>
-        public static Task<string> Screen() => Looper.MainLooper.Run(() =>
-            Platform.ScreenText() + string.Concat(OpenAlerts.Select(a =>
-                "<< " + a.Title + ": " + a.Message + " [" + string.Join("] [", new[] { a.Accept, a.Cancel }.Where(b => b != null)) + "] >>" + Environment.NewLine)));
+        public static Task<string> Screen() => Looper.MainLooper.Run(ScreenText);
+
+        /// <summary>The same, read on the main looper.</summary>
+        public static string ScreenText() => Platform.ScreenText() + string.Concat(OpenAlerts.Select(a =>
+                "<< " + a.Title + ": " + a.Message + " [" + string.Join("] [", new[] { a.Accept, a.Cancel }.Where(b => b != null)) + "] >>" + Environment.NewLine));
 
         /// <summary>Waits until the screen has stayed the same for a second with nothing loading.</summary>
         public static async Task<string> WaitForLoad(int timeoutSeconds = 30)

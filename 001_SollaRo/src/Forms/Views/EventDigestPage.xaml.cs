@@ -45,9 +45,9 @@ namespace SollaRo.Forms.Views
 				{
 					text = reader.ReadToEnd();
 				}
-				// Without stored digest HTML, the embedded default template is filled from an
-				// empty EventItem.
-				source.Html = await ItemHtmlParser.ParseHtml(text, new EventItem());
+				// Without stored digest HTML, the embedded default template is filled from the
+				// current event.
+				source.Html = await ItemHtmlParser.ParseHtml(text, eventItem);
 			}
 			DigestWebView.Source = source;
 		}

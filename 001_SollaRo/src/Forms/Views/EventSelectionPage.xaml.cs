@@ -122,6 +122,7 @@ namespace SollaRo.Forms.Views
 		async void PopulateSavedEvents()
 		{
 			ScrollviewContent.Children.Clear();
+			panels.Clear();
 			// When a current event id is stored, the saved-events strip is skipped and that event
 			// is opened again; an unparseable id or a missing row leaves the strip empty.
 			var currentEventId = App.StorageManager.StringForKey(AppConstants.kCurrentEventId);
@@ -167,8 +168,8 @@ namespace SollaRo.Forms.Views
 							PopulateSavedEvents();
 						}
 					}));
-					// Panels are collected so the Edit button can fade them; the list is never
-					// cleared, so each rebuild keeps adding entries.
+					// Panels are collected so the Edit button can fade them; each rebuild starts
+					// the list afresh.
 					panels.Add(panel);
 					Grid newStackLayout = new Grid();
 					newStackLayout.WidthRequest = panelWidth;

@@ -107,9 +107,9 @@ namespace SollaRo.Forms.Views
             if (content.Event != null)
             {
                 await App.Database.SaveEventAsync (content.Event);
-                // The event's own LastUpdate goes under a separate key from the one read above for
-                // the request.
-                App.StorageManager.Save (AppConstants.LastUpdate_FullEvent + CurrentEventId, content.Event.LastUpdate);
+                // The event's own LastUpdate goes under the key read above, so the next request asks
+                // only for what changed since.
+                App.StorageManager.Save (AppConstants.LastUpdate_EventContent + CurrentEventId, content.Event.LastUpdate);
             }
 
             if (content.BannerAds != null)
