@@ -28,20 +28,29 @@ namespace SollaRo.Tests
         {
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
             Console.SetOut(TextWriter.Synchronized(console));
+            Console.SetError(Console.Out);
         }
 
         /// <summary>A new process of the app, with an empty personal folder, at its first page.</summary>
         public static async Task<Device> Start(Action beforeLaunch = null)
         {
             Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("sollaro-").FullName);
-            foreach (var field in typeof(SollaRo.Forms.App).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
-                field.SetValue(null, null);
             Plugin.Connectivity.Connectivity.AirplaneMode = false;
             Android.Views.Display.CurrentRotation = Android.Views.SurfaceOrientation.Rotation0;
             beforeLaunch?.Invoke();
+            var device = await Restart();
+            await device.Until(() => Platform.TopPage is Forms.Views.EventSelectionPage page && Platform.Rows(page.FindByName<ListView>("EventsListView")).Any());
+            return device;
+        }
+
+        /// <summary>A new process of the app on the same device, its personal folder kept.</summary>
+        public static async Task<Device> Restart()
+        {
+            foreach (var field in typeof(SollaRo.Forms.App).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+                field.SetValue(null, null);
             await DeviceLauncher.Launch(Server.BaseUrl);
             var device = new Device();
-            await device.Until(() => Platform.TopPage is Forms.Views.EventSelectionPage page && Platform.Rows(page.FindByName<ListView>("EventsListView")).Any());
+            await device.Until(() => Platform.TopPage != null);
             return device;
         }
 

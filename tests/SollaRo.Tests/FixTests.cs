@@ -1,0 +1,69 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using SollaRo.Forms;
+using SollaRo.Forms.Models;
+using SollaRo.Forms.Views;
+using Xamarin.Forms;
+using Xunit;
+
+namespace SollaRo.Tests
+{
+    /// <summary>The slips mended on the jobs' paths, each seen through the app.</summary>
+    public class FixTests
+    {
+        [Fact]
+        public async Task TheNextVisitAsksForEventContentChangedSinceTheStoredStamp()
+        {
+            var device = await Device.Start();
+            await device.OpenEvent("Northwind Tech Summit 2027");
+            Assert.Contains("/api/Events/FullContent/e0000000-0000-0000-0000-000000000001/0", Device.Server.Requests);
+
+            device = await Device.Restart();
+            await device.Until(() => device.Top is EventDigestPage, 30);
+
+            Assert.Contains("/api/Events/FullContent/e0000000-0000-0000-0000-000000000001/2027-01-15T09:00:00", Device.Server.Requests);
+        }
+
+        [Fact]
+        public async Task TheDefaultDigestIsFilledFromTheCurrentEvent()
+        {
+            var device = await Device.Start();
+            await device.OpenEvent("Contoso Design Week");
+            var digest = await device.Run(() => device.Top.FindByName<WebView>("DigestWebView"));
+            await device.Until(() => digest.Source != null);
+
+            var html = await device.Run(() => ((HtmlWebViewSource)digest.Source).Html);
+            Assert.Contains("Contoso Design Week", html);
+            Assert.Contains("Oslo, Norway", html);
+        }
+
+        [Fact]
+        public async Task AfterADeleteEditShowsThePanelsOfTheTilesLeftAtOnce()
+        {
+            var device = await Device.Start();
+            await device.OpenEvent("Northwind Tech Summit 2027");
+            await device.OpenSection<EventSelectionPage>("Change Event");
+            await device.OpenEvent("Contoso Design Week");
+            await device.OpenSection<EventSelectionPage>("Change Event");
+            await device.ScreenShows("Saved Events (2)");
+            var strip = await device.Find<StackLayout>("ScrollviewContent");
+            var deletePanel = await device.Run(() => strip.Children.Cast<Grid>().SelectMany(g => g.Children.OfType<EditPanel>()).Single(p => p.Model.LongName == "Contoso Design Week"));
+            var edit = await device.Find<Button>("ButtonEditSavedEvents");
+            await device.Run(() => edit.Command.Execute(null));
+            await device.Until(() => deletePanel.Opacity == 1);
+            await device.Tap((View)deletePanel.Content);
+            await device.Answer("Delete Saved Event?", true);
+            await device.ScreenShows("Saved Events (1)");
+            await device.Until(() => edit.Text == "Edit");
+
+            var shownAtOnce = await device.Run(() =>
+            {
+                edit.Command.Execute(null);
+                return ((Grid)strip.Children.Single()).Children.OfType<EditPanel>().Single().IsVisible;
+            });
+
+            Assert.True(shownAtOnce);
+        }
+    }
+}
