@@ -10,6 +10,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace SollaRo.EventsService
@@ -27,6 +28,9 @@ namespace SollaRo.EventsService
 
         /// <summary>The service base that AppSettings.API_BASE_URL is pointed at.</summary>
         public string BaseUrl => root + "/api";
+
+        /// <summary>How long each answer takes, as over a slow network.</summary>
+        public TimeSpan Latency { get; set; }
 
         /// <summary>Each request's path, in the order they came.</summary>
         public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
@@ -65,6 +69,7 @@ namespace SollaRo.EventsService
             try
             {
                 Requests.Enqueue(request.RawUrl);
+                Thread.Sleep(Latency);
                 var parts = request.RawUrl.Split('?')[0].Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
                 byte[] body;
                 if (parts[0] == "images")

@@ -43,6 +43,14 @@ namespace SollaRo.Tests
             return device;
         }
 
+        /// <summary>A fresh device where the event named has been downloaded, at its menu.</summary>
+        public static async Task<Device> AtTheMenuOf(string eventName)
+        {
+            var device = await Start();
+            await device.OpenEvent(eventName);
+            return device;
+        }
+
         /// <summary>A new process of the app on the same device, its personal folder kept.</summary>
         public static async Task<Device> Restart()
         {

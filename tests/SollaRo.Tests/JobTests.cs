@@ -38,6 +38,16 @@ namespace SollaRo.Tests
                 device.Rows(await device.Find<ListView>("EventsListView")));
             Assert.DoesNotContain("Cannot connect", await device.Screen());
 
+            Device.Server.Latency = TimeSpan.FromSeconds(1);
+            try
+            {
+                device = await Device.Restart();
+                await device.ScreenShows("(Loading Events...)");
+            }
+            finally { Device.Server.Latency = TimeSpan.Zero; }
+            await device.Until(() => device.Rows(device.Top.FindByName<ListView>("EventsListView")).Length == 4);
+            Assert.DoesNotContain("(Loading Events...)", await device.Screen());
+
             device = await Device.Start(() => Plugin.Connectivity.Connectivity.AirplaneMode = true);
             Assert.Contains("Cannot connect to internet. Please ensure you have an active network connection and try again.", await device.Screen());
         }

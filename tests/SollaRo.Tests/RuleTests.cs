@@ -20,13 +20,6 @@ namespace SollaRo.Tests
         static readonly Guid SummitId = Guid.Parse("e0000000-0000-0000-0000-000000000001");
         const string SessionsSection = "5ec00000-0000-0000-0000-000000000004";
 
-        static async Task<Device> AtTheSummitsMenu()
-        {
-            var device = await Device.Start();
-            await device.OpenEvent("Northwind Tech Summit 2027");
-            return device;
-        }
-
         [Fact]
         public async Task AndroidServicesCacheImagesKeepPreferencesReportRotationAndSignRequests()
         {
@@ -66,7 +59,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task ParserFillsFieldTagsFormatsDatesBlanksUnknownTagsAndInlinesScripts()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             var session = await App.Database.GetSessionItemAsync(Guid.Parse("5e550000-0000-0000-0000-000000000002"));
             session.EndDateTime = "late";
 
@@ -92,7 +85,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task ParserBuildsSpeakerSessionAndAttachmentListsFromActiveRows()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             var parser = new ItemHtmlParser();
 
             var panel = await parser.GetSessionItemHtmlAsync(await App.Database.GetSessionItemAsync(Guid.Parse("5e550000-0000-0000-0000-000000000002")));
@@ -112,8 +105,8 @@ namespace SollaRo.Tests
         [Fact]
         public async Task SyncSendsTheHighestStampNextDeletesInactiveRowsAndFetchesDescriptionsOnce()
         {
-            var device = await AtTheSummitsMenu();
-            var speakers = await device.OpenSection<SpeakersPage>("Speakers");
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
+            await device.OpenSection<SpeakersPage>("Speakers");
             var list = await device.Find<ListView>("SpeakersListView");
             await device.Until(() => device.Rows(list).Length > 0);
             await device.Select<SpeakerItem>(list, s => s.DisplayName == "Grace Hopper");
@@ -150,7 +143,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task DayFilterMapAreasAndLinkbacksThatLeadNowhere()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             var section = Guid.Parse(SessionsSection);
 
             Assert.Equal(3, (await App.Database.GetSessionsForDayInSectionAsync(section, "Tuesday May 4, 2027")).Count);

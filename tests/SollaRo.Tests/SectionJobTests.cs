@@ -13,15 +13,7 @@ namespace SollaRo.Tests
     /// <summary>One test a job of an event's menu and sections, through the app as MainActivity starts it.</summary>
     public class SectionJobTests
     {
-        const string Summit = "Northwind Tech Summit 2027";
         static readonly Guid SummitId = Guid.Parse("e0000000-0000-0000-0000-000000000001");
-
-        static async Task<Device> AtTheSummitsMenu()
-        {
-            var device = await Device.Start();
-            await device.OpenEvent(Summit);
-            return device;
-        }
 
         static string Html(Page page) => ((HtmlWebViewSource)page.FindByName<WebView>(page is EventDigestPage ? "DigestWebView" : "DetailsWebView").Source).Html;
 
@@ -34,7 +26,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task MenuListsSectionsWithIconsLogoAndAdsAndOpensEachSectionType()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             var master = (MenuMasterDetailPageCSxamlMaster)device.Menu.Master;
             await device.Run(() => device.Menu.IsPresented = true);
 
@@ -65,7 +57,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task DigestInlinesScriptsAndItsLinksOpenItemsSectionsAndTheBrowser()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             var digest = (EventDigestPage)await device.Run(() => device.Top);
             await device.Until(() => digest.FindByName<WebView>("DigestWebView").Source != null);
             var html = await device.Run(() => Html(digest));
@@ -99,7 +91,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task AttendeesSyncGroupShowAdsAndOpenDetails()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             var page = await device.OpenSection<AttendeesPage>("Attendees");
             var list = await device.Find<ListView>("AttendeesListView");
             await device.Until(() => device.Rows(list).Length > 0);
@@ -118,7 +110,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task SpeakersSyncGroupShowAdsAndOpenDetailsWithSessionsAndAttachments()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             var page = await device.OpenSection<SpeakersPage>("Speakers");
             var list = await device.Find<ListView>("SpeakersListView");
             await device.Until(() => device.Rows(list).Length > 0);
@@ -138,7 +130,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task ScheduleCountsDaysShowsTheFullScheduleAndADayGroupedByStart()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             await device.OpenSection<ScheduleDaysListPage>("Schedule");
             var days = await device.Find<ListView>("ScheduleDaysListView");
             await device.Until(() => device.Rows(days).Length > 0);
@@ -166,7 +158,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task ExhibitorsSyncGroupAndOpenDetailsWithAttachments()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             await device.OpenSection<ExhibitorsPage>("Exhibitors");
             var list = await device.Find<ListView>("ExhibitorsListView");
             await device.Until(() => device.Rows(list).Length > 0);
@@ -181,7 +173,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task ContentListSyncsGroupsAndOpensDetailsOrTheItemsAddress()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             await device.OpenSection<ContentListPage>("Resources");
             var list = await device.Find<ListView>("ContentListItemListView");
             await device.Until(() => device.Rows(list).Length > 0);
@@ -196,7 +188,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task MapsCountLocationsAndTheMapOpensAnExhibitorOrFlipsToAnAreasOccupants()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             await device.OpenSection<MapsListPage>("Venue Maps");
             var maps = await device.Find<ListView>("MapListView");
             await device.Until(() => device.Rows(maps).Length > 0);
@@ -229,7 +221,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task ItemDetailsFollowLinkbacksBetweenItemsAndOpenOtherLinksInTheBrowser()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             var digest = await device.Run(() => device.Top);
             await device.Follow(digest.FindByName<WebView>("DigestWebView"), "linkback://session/5e550000-0000-0000-0000-000000000001");
             await DetailsHtml(device);
@@ -250,7 +242,7 @@ namespace SollaRo.Tests
         [Fact]
         public async Task BannerShowsItsAdsInTurnAndATapTracksAndOpensTheAd()
         {
-            var device = await AtTheSummitsMenu();
+            var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             var banner = await device.Run(() => ((MenuMasterDetailPageCSxamlMaster)device.Menu.Master).FindByName<BannerAdView>("ViewBannerAd"));
             await device.Until(() => banner.CurrentAd?.Name == "Northwind Cloud");
             var shown = DateTime.UtcNow;
