@@ -52,6 +52,7 @@ namespace SollaRo.Tests
             var edit = await device.Find<Button>("ButtonEditSavedEvents");
             await device.Run(() => edit.Command.Execute(null));
             await device.Until(() => deletePanel.Opacity == 1);
+            var outputBefore = Device.Output.Length;
             await device.Tap((View)deletePanel.Content);
             await device.Answer("Delete Saved Event?", true);
             await device.ScreenShows("Saved Events (1)");
@@ -64,6 +65,9 @@ namespace SollaRo.Tests
             });
 
             Assert.True(shownAtOnce);
+            // The panels fading out after the delete outlive the strip that is rebuilt under them.
+            await Task.Delay(1000);
+            Assert.DoesNotContain("Unhandled on the main thread", Device.Output.Substring(outputBefore));
         }
     }
 }

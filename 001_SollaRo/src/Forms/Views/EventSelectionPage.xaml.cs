@@ -65,7 +65,8 @@ namespace SollaRo.Forms.Views
 		async void TogglePanels(bool showPanels)
 		{
 			
-			foreach (var p in panels)
+			// A copy is walked, since a rebuild of the strip may replace the panels mid-fade.
+			foreach (var p in panels.ToList())
 			{
 				if (showPanels)
 				{
