@@ -34,7 +34,7 @@ namespace SollaRo.Tests
             Assert.Equal(new[] { "Home", "Attendees", "Speakers", "Schedule", "Exhibitors", "Resources", "Venue Maps", "Event Website", "Change Event" },
                 device.Rows(master.ListView));
             var icons = await device.Run(() => master.ListView.ItemsSource.Cast<MenuMasterDetailPageCSxamlMenuItem>().Select(m => m.IconURL).ToList());
-            Assert.All(icons, icon => Assert.Contains("/images/icon-", icon));
+            Assert.All(icons, icon => Assert.Matches(@"/icon-[a-z]+\.png$", icon));
             await device.Until(() => master.FindByName<Image>("EventLogoImage").Source is FileImageSource logo && logo.File.EndsWith("banner-nts27.png"));
             Assert.Equal("Northwind Cloud", await device.Run(() => master.FindByName<BannerAdView>("ViewBannerAd").CurrentAd.Name));
 
