@@ -245,9 +245,11 @@ namespace SollaRo.Tests
             var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
             var banner = await device.Run(() => ((MenuMasterDetailPageCSxamlMaster)device.Menu.Master).FindByName<BannerAdView>("ViewBannerAd"));
             await device.Until(() => banner.CurrentAd?.Name == "Northwind Cloud");
-            var shown = DateTime.UtcNow;
             await device.Until(() => banner.CurrentAd.Name == "Contoso Coffee", 10);
-            Assert.InRange((DateTime.UtcNow - shown).TotalSeconds, 2, 5);
+            var shown = DateTime.UtcNow;
+            await device.Until(() => banner.CurrentAd.Name == "Northwind Cloud", 10);
+            Assert.InRange((DateTime.UtcNow - shown).TotalSeconds, 1.5, 4);
+            await device.Until(() => banner.CurrentAd.Name == "Contoso Coffee", 10);
 
             await device.Tap(banner);
             await device.Until(() => Device.Output.Contains("Browser opens https://www.example.org/ads/contoso"));
