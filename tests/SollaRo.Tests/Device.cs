@@ -132,6 +132,15 @@ namespace SollaRo.Tests
         }
 
         /// <summary>The list's rows as the screen shows them, read on the main looper or from outside it.</summary>
+        /// <summary>Picks the menu entry and waits for the rows of the list named on its page.</summary>
+        public async Task<ListView> OpenSectionList<T>(string title, string listName) where T : Page
+        {
+            var page = await OpenSection<T>(title);
+            var list = await Run(() => page.FindByName<ListView>(listName));
+            await Until(() => Rows(list).Length > 0);
+            return list;
+        }
+
         public string[] Rows(ListView list) => System.Threading.Thread.CurrentThread == Looper.MainLooper.Thread
             ? Platform.Rows(list).ToArray() : Run(() => Platform.Rows(list).ToArray()).Result;
 

@@ -106,9 +106,7 @@ namespace SollaRo.Tests
         public async Task SyncSendsTheHighestStampNextDeletesInactiveRowsAndFetchesDescriptionsOnce()
         {
             var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
-            await device.OpenSection<SpeakersPage>("Speakers");
-            var list = await device.Find<ListView>("SpeakersListView");
-            await device.Until(() => device.Rows(list).Length > 0);
+            var list = await device.OpenSectionList<SpeakersPage>("Speakers", "SpeakersListView");
             await device.Select<SpeakerItem>(list, s => s.DisplayName == "Grace Hopper");
             await device.Until(() => device.Top is ItemDetailsPage);
             await device.Run(() => device.Top.Navigation.PopAsync());

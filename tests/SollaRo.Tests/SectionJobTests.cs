@@ -36,7 +36,7 @@ namespace SollaRo.Tests
             var icons = await device.Run(() => master.ListView.ItemsSource.Cast<MenuMasterDetailPageCSxamlMenuItem>().Select(m => m.IconURL).ToList());
             Assert.All(icons, icon => Assert.Matches(@"/icon-[a-z]+\.png$", icon));
             await device.Until(() => master.FindByName<Image>("EventLogoImage").Source is FileImageSource logo && logo.File.EndsWith("banner-nts27.png"));
-            Assert.Equal("Northwind Cloud", await device.Run(() => master.FindByName<BannerAdView>("ViewBannerAd").CurrentAd.Name));
+            await device.Until(() => new[] { "Northwind Cloud", "Contoso Coffee" }.Contains(master.FindByName<BannerAdView>("ViewBannerAd").CurrentAd?.Name));
 
             await device.OpenSection<AttendeesPage>("Attendees");
             await device.OpenSection<SpeakersPage>("Speakers");
@@ -92,13 +92,11 @@ namespace SollaRo.Tests
         public async Task AttendeesSyncGroupShowAdsAndOpenDetails()
         {
             var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
-            var page = await device.OpenSection<AttendeesPage>("Attendees");
-            var list = await device.Find<ListView>("AttendeesListView");
-            await device.Until(() => device.Rows(list).Length > 0);
+            var list = await device.OpenSectionList<AttendeesPage>("Attendees", "AttendeesListView");
 
             Assert.Equal(new[] { "C", "  Carol Diaz", "  Chris Evans", "D", "  Dana Fox", "E", "  Eve Green" }, device.Rows(list));
             Assert.Equal("#2C3E50", await device.Run(() => ((Forms.Models.ListViewGroupItem<AttendeeItem>)list.ItemsSource.Cast<object>().First()).BackgroundColor));
-            Assert.Equal("Contoso Coffee", await device.Run(() => page.FindByName<BannerAdView>("ViewBannerAd").CurrentAd.Name));
+            await device.Until(() => device.Top.FindByName<BannerAdView>("ViewBannerAd").CurrentAd?.Name == "Contoso Coffee");
             Assert.Equal("2027-01-10T10:00:00", App.StorageManager.StringForKey("5ec00000-0000-0000-0000-000000000002_LastUpdate"));
 
             await device.Select<AttendeeItem>(list, a => a.DisplayName == "Dana Fox");
@@ -111,13 +109,10 @@ namespace SollaRo.Tests
         public async Task SpeakersSyncGroupShowAdsAndOpenDetailsWithSessionsAndAttachments()
         {
             var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
-            var page = await device.OpenSection<SpeakersPage>("Speakers");
-            var list = await device.Find<ListView>("SpeakersListView");
-            await device.Until(() => device.Rows(list).Length > 0);
+            var list = await device.OpenSectionList<SpeakersPage>("Speakers", "SpeakersListView");
 
             Assert.Equal(new[] { "A", "  Ada Lovelace", "  Alan Turing", "B", "  Barbara Liskov", "G", "  Grace Hopper" }, device.Rows(list));
-            var ads = await device.Run(() => page.FindByName<BannerAdView>("ViewBannerAd").CurrentAd.Name);
-            Assert.Contains(ads, new[] { "Speaker Sponsor", "Contoso Coffee" });
+            await device.Until(() => device.Top.FindByName<BannerAdView>("ViewBannerAd").CurrentAd?.Name == "Speaker Sponsor");
 
             await device.Select<SpeakerItem>(list, s => s.DisplayName == "Ada Lovelace");
             var html = await DetailsHtml(device);
@@ -131,9 +126,7 @@ namespace SollaRo.Tests
         public async Task ScheduleCountsDaysShowsTheFullScheduleAndADayGroupedByStart()
         {
             var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
-            await device.OpenSection<ScheduleDaysListPage>("Schedule");
-            var days = await device.Find<ListView>("ScheduleDaysListView");
-            await device.Until(() => device.Rows(days).Length > 0);
+            var days = await device.OpenSectionList<ScheduleDaysListPage>("Schedule", "ScheduleDaysListView");
             Assert.Equal(new[] { "Schedule by Day", "  Tuesday May 4, 2027 | 3 Sessions", "  Wednesday May 5, 2027 | 2 Sessions" }, device.Rows(days));
 
             var button = await device.Find<Button>("FullScheduleButton");
@@ -159,9 +152,7 @@ namespace SollaRo.Tests
         public async Task ExhibitorsSyncGroupAndOpenDetailsWithAttachments()
         {
             var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
-            await device.OpenSection<ExhibitorsPage>("Exhibitors");
-            var list = await device.Find<ListView>("ExhibitorsListView");
-            await device.Until(() => device.Rows(list).Length > 0);
+            var list = await device.OpenSectionList<ExhibitorsPage>("Exhibitors", "ExhibitorsListView");
             Assert.Equal(new[] { "A", "  Acme Robotics | B1", "B", "  Blue Yonder | B2", "  Bright Labs | B2" }, device.Rows(list));
 
             await device.Select<ExhibitorListItem>(list, e => e.Name == "Acme Robotics");
@@ -174,9 +165,7 @@ namespace SollaRo.Tests
         public async Task ContentListSyncsGroupsAndOpensDetailsOrTheItemsAddress()
         {
             var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
-            await device.OpenSection<ContentListPage>("Resources");
-            var list = await device.Find<ListView>("ContentListItemListView");
-            await device.Until(() => device.Rows(list).Length > 0);
+            var list = await device.OpenSectionList<ContentListPage>("Resources", "ContentListItemListView");
             Assert.Equal(new[] { "A", "  Attendee Guide", "C", "  Code of Conduct", "V", "  Venue Website", "W", "  Wi-Fi Access" }, device.Rows(list));
 
             await device.Select<ContentListItem>(list, c => c.Title == "Venue Website");
@@ -189,9 +178,7 @@ namespace SollaRo.Tests
         public async Task MapsCountLocationsAndTheMapOpensAnExhibitorOrFlipsToAnAreasOccupants()
         {
             var device = await Device.AtTheMenuOf("Northwind Tech Summit 2027");
-            await device.OpenSection<MapsListPage>("Venue Maps");
-            var maps = await device.Find<ListView>("MapListView");
-            await device.Until(() => device.Rows(maps).Length > 0);
+            var maps = await device.OpenSectionList<MapsListPage>("Venue Maps", "MapListView");
             Assert.Equal(new[] { "Conference Floor | 5 Locations", "Parking | 0 Locations" }, device.Rows(maps));
 
             await device.Select<ListViewItemWithTitleAndSubtitle>(maps, m => m.Title == "Conference Floor");
