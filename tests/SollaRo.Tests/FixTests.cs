@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using SollaRo.Forms;
@@ -69,5 +70,25 @@ namespace SollaRo.Tests
             await Task.Delay(1000);
             Assert.DoesNotContain("Unhandled on the main thread", Device.Output.Substring(outputBefore));
         }
+
+        [Fact]
+        public async Task OnAGermanPhoneTheScheduleCountsEachDayAndOpensItsSessions()
+        {
+            try
+            {
+                var device = await Device.Start(() => CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE"));
+                await device.OpenEvent("Northwind Tech Summit 2027");
+                var days = await device.OpenSectionList<ScheduleDaysListPage>("Schedule", "ScheduleDaysListView");
+                Assert.Equal(new[] { "Schedule by Day", "  Dienstag Mai 4, 2027 | 3 Sessions", "  Mittwoch Mai 5, 2027 | 2 Sessions" }, device.Rows(days));
+
+                await device.Select<ScheduleDayItem>(days, d => d.Title == "Dienstag Mai 4, 2027");
+                await device.Until(() => device.Top is ScheduleListPage page && page.Title == "Dienstag Mai 4, 2027" && device.Rows(page.FindByName<ListView>("ScheduleListView")).Length == 5);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+            }
+        }
+
     }
 }

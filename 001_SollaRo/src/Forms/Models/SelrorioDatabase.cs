@@ -127,7 +127,7 @@ namespace SollaRo.Forms.Models
             string outputFormat = "dddd MMMM d, yyyy";
             DateTime d;
             //2017-07-12T13:15:00
-            if (DateTime.TryParseExact(day, outputFormat, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out d))
+            if (DateTime.TryParseExact(day, outputFormat, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.AssumeLocal, out d))
             {
                 string dtStr = d.ToString(desiredFormat);
                 // "2017-07-12" is contained in "2017-07-12T13:15:00", so a substring test selects
