@@ -90,5 +90,33 @@ namespace SollaRo.Tests
             }
         }
 
+        [Fact]
+        public async Task OnAPhoneOutsideUtcTheScheduleShowsEachSessionAtTheTimeItsDetailsShow()
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                var device = await Device.Start(() =>
+                {
+                    Environment.SetEnvironmentVariable("TZ", "America/New_York");
+                    TimeZoneInfo.ClearCachedData();
+                });
+                await device.OpenEvent("Northwind Tech Summit 2027");
+                await device.OpenSectionList<ScheduleDaysListPage>("Schedule", "ScheduleDaysListView");
+                var button = await device.Find<Button>("FullScheduleButton");
+                await device.Run(() => ((IButtonController)button).SendClicked());
+                await device.Until(() => device.Top is ScheduleListPage page && device.Rows(page.FindByName<ListView>("ScheduleListView")).Length == 9);
+                var sessions = await device.Find<ListView>("ScheduleListView");
+                Assert.Equal(new[] { "Tuesday, May 4, 9:00 AM", "  Opening Keynote | Main Hall | 9:00 AM - 10:00 AM" }, device.Rows(sessions).Take(2));
+
+                await device.Select<SessionListItem>(sessions, s => s.Name == "Opening Keynote");
+                Assert.Contains("Tuesday, May 4, 9:00 AM - 10:00 AM", await SectionJobTests.DetailsHtml(device));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace SollaRo.Tests
 
         static string Html(Page page) => ((HtmlWebViewSource)page.FindByName<WebView>(page is EventDigestPage ? "DigestWebView" : "DetailsWebView").Source).Html;
 
-        async Task<string> DetailsHtml(Device device)
+        internal static async Task<string> DetailsHtml(Device device)
         {
             await device.Until(() => device.Top is ItemDetailsPage);
             return await device.Run(() => Html(device.Top));

@@ -75,7 +75,7 @@ namespace SollaRo.Forms.Views
                         // Both start times must parse as "yyyy-MM-ddTHH:mm:ss"; if either fails
                         // the comparer returns 1 whichever way round it is called, so such
                         // sessions end up in an unspecified position.
-                        if (DateTime.TryParseExact(a.StartDateTime, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out at) && DateTime.TryParseExact(b.StartDateTime, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out bt))
+                        if (DateTime.TryParseExact(a.StartDateTime, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out at) && DateTime.TryParseExact(b.StartDateTime, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out bt))
                         {
                             return at.CompareTo(bt);
                         }
@@ -101,7 +101,7 @@ namespace SollaRo.Forms.Views
                 DateTime startDate, endDate;
                 // Sessions whose start or end time fails to parse are left out of the list
                 // entirely.
-                if (DateTime.TryParseExact(item.StartDateTime, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out startDate) && DateTime.TryParseExact(item.EndDateTime, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out endDate))
+                if (DateTime.TryParseExact(item.StartDateTime, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out startDate) && DateTime.TryParseExact(item.EndDateTime, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out endDate))
                 {
                     var headerDateString = startDate.ToString(headerFormat);
 
