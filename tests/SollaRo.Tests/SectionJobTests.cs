@@ -241,6 +241,12 @@ namespace SollaRo.Tests
             await device.Tap(banner);
             await device.Until(() => Device.Output.Contains("Browser opens https://www.example.org/ads/contoso"));
             await device.Until(() => Device.Output.Contains("Analytics: Banner Ad {Id=ad000000-0000-0000-0000-000000000002"));
+
+            // An ad that the service sends with no event id.
+            var outputBefore = Device.Output.Length;
+            await device.Run(() => { banner.CurrentAd.EventID = null; banner.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(banner); });
+            await device.Until(() => Device.Output.Substring(outputBefore).Contains("Browser opens https://www.example.org/ads/"));
+            Assert.DoesNotContain("Unhandled on the main thread", Device.Output.Substring(outputBefore));
         }
     }
 }

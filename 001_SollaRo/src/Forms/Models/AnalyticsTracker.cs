@@ -100,28 +100,28 @@ namespace SollaRo.Forms.Models
 
 		public static async void TrackSelectedItem(MapItem item)
 		{
-			var currentEvent = await App.Database.GetEventAsync(item.EventID.Value);
+			var currentEvent = item.EventID.HasValue ? await App.Database.GetEventAsync(item.EventID.Value) : null;
 			string eventName = "Map";
 
 			var trackDictionary = new Dictionary<string, string>();
 			trackDictionary.Add("Id", item.Id.ToString());
 			trackDictionary.Add("Name", item.Name);
-			trackDictionary.Add("EventID", currentEvent.Id.ToString());
-			trackDictionary.Add("Event", currentEvent.LongName);
+			trackDictionary.Add("EventID", item.EventID.ToString());
+			trackDictionary.Add("Event", currentEvent?.LongName);
 
 			TrackEvent(eventName, trackDictionary);
 		}
 
 		public static async void TrackSelectedItem(MapArea item)
 		{
-			var currentEvent = await App.Database.GetEventAsync(item.EventID.Value);
+			var currentEvent = item.EventID.HasValue ? await App.Database.GetEventAsync(item.EventID.Value) : null;
 			string eventName = "Map Area";
 
 			var trackDictionary = new Dictionary<string, string>();
 			trackDictionary.Add("Id", item.Id.ToString());
 			trackDictionary.Add("Name", item.Name);
-			trackDictionary.Add("EventID", currentEvent.Id.ToString());
-			trackDictionary.Add("Event", currentEvent.LongName);
+			trackDictionary.Add("EventID", item.EventID.ToString());
+			trackDictionary.Add("Event", currentEvent?.LongName);
 
 			TrackEvent(eventName, trackDictionary);
 		}
@@ -144,7 +144,7 @@ namespace SollaRo.Forms.Models
 
 		public static async void TrackBannerAdTap(BannerAd item)
 		{
-			var currentEvent = await App.Database.GetEventAsync(item.EventID.Value);
+			var currentEvent = item.EventID.HasValue ? await App.Database.GetEventAsync(item.EventID.Value) : null;
 			string eventName = "Banner Ad";
 
 			var trackDictionary = new Dictionary<string, string>();
@@ -152,7 +152,7 @@ namespace SollaRo.Forms.Models
 			trackDictionary.Add("Name", item.Name.ToString());
 			trackDictionary.Add("DestinationURL", item.DestinationURL);
 			trackDictionary.Add("EventID", item.EventID.ToString());
-			trackDictionary.Add("Event", currentEvent.LongName);
+			trackDictionary.Add("Event", currentEvent?.LongName);
 
 			TrackEvent(eventName, trackDictionary);
 		}
