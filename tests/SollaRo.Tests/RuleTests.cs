@@ -73,6 +73,7 @@ namespace SollaRo.Tests
             Assert.Contains("Bootstrap", html);
             Assert.Contains(".SessionList li", html);
             Assert.Equal("<p>no scripts here</p>", await ItemHtmlParser.UpdateLinks("<p>no scripts here</p>"));
+            Assert.Equal("a #} b 10:30 {#Title", await ItemHtmlParser.ParseHtml("a #} b {#StartDateTime:t#} {#Title", session));
 
             var summit = await App.Database.GetEventAsync(SummitId);
             summit.ItemDetailsCSS = ".own-style {}";

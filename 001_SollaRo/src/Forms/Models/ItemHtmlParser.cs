@@ -215,9 +215,10 @@ namespace SollaRo.Forms.Models
 			}
 
 			var replaceI = html.IndexOf("<!-- ## REPLACE ## -->");
-			if (replaceI >= 0)
+			var endReplaceI = replaceI >= 0 ? html.IndexOf("<!-- ## END REPLACE ## -->", replaceI) : -1;
+			if (endReplaceI >= 0)
             {
-				var replaceString = html.Substring(replaceI, html.IndexOf("<!-- ## END REPLACE ## -->") + "<!-- ## END REPLACE ## -->".Length - replaceI);
+				var replaceString = html.Substring(replaceI, endReplaceI + "<!-- ## END REPLACE ## -->".Length - replaceI);
                 if (!string.IsNullOrEmpty(replaceString))
                 {
 					var newJS = "<script>"  +jquery+ "</script><style>"+bootstrapCss+"</style><style>"+bootstrapTheme+"</style><script>"  +bootstrapJs+ "</script><style>"+detailsCss+"</style><script>"+detailsJs+"</script>";
@@ -237,7 +238,9 @@ namespace SollaRo.Forms.Models
 			while (html != null && html.Contains("{#"))
 			{
 				var startIndex = html.IndexOf("{#");
-				var endIndex = html.IndexOf("#}");
+				var endIndex = html.IndexOf("#}", startIndex + 2);
+				//an opening marker with no closing one after it ends the tags
+				if (endIndex < 0) break;
 				var tag = html.Substring(startIndex, endIndex + 2 - startIndex);
 
 				var field = tag.Substring(2, tag.Length - 4);
@@ -247,7 +250,7 @@ namespace SollaRo.Forms.Models
 				{
 					var colonIndex = field.IndexOf(":") + 1;
 					format = field.Substring(colonIndex);
-					field = field.Replace(format, "").Replace(":", "");
+					field = field.Substring(0, colonIndex - 1);
 				}
 
 				if (dict.ContainsKey(field))
