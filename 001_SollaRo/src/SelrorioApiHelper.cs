@@ -145,7 +145,7 @@ namespace SollaRo
 
 
                 var item = JsonConvert.DeserializeObject<List<EventItem>>
-                   (await client.GetStringAsync(ApiBaseUrl + "/Events/SearchEvents/" + AppSettings.AppID + "/" + query));
+                   (await client.GetStringAsync(ApiBaseUrl + "/Events/SearchEvents/" + AppSettings.AppID + "/" + Uri.EscapeDataString(query)));
 
                 return item;
             }

@@ -71,6 +71,15 @@ namespace SollaRo.Tests
             await Search("");
             Assert.Equal(4, device.Rows(list).Length);
             Assert.DoesNotContain("No events were found", await device.Screen());
+
+            // The page comes back on screen and loads its list again; clearing a search still lists each event once.
+            await device.Run(() => device.Top.Navigation.PushAsync(new ContentPage()));
+            await device.Run(() => device.Top.Navigation.PopAsync());
+            await device.Until(() => device.Rows(list).Length == 4);
+            await Search("NORWAY");
+            await device.Until(() => device.Rows(list).Length == 1);
+            await Search("");
+            Assert.Equal(4, device.Rows(list).Length);
         }
 
         [Fact]

@@ -113,6 +113,7 @@ namespace SollaRo.Forms.ViewModels
             var selrorioApiHelper = new SelrorioApiHelper(null, null);
 
             Events.Clear();
+            OriginalEvents.Clear();
 
             UserDialogs.Instance.ShowLoading("Loading Events");
 

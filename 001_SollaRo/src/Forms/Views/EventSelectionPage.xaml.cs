@@ -184,8 +184,7 @@ namespace SollaRo.Forms.Views
 						eventImage.Aspect = Aspect.AspectFit;
 						App.FileHelper.LoadImageFromUrl(ev.BannerURL, eventImage, new List<string>() { "Images" });
 						newStackLayout.Children.Add(eventImage, 0, 0);
-						// The edit panel sits in the same cell as the banner so it overlays it;
-						// events without a banner get no panel.
+						// The edit panel sits in the same cell as the banner so it overlays it.
 						newStackLayout.Children.Add(panel,0,0);
 					}
 					else
@@ -197,6 +196,7 @@ namespace SollaRo.Forms.Views
 						eventLabel.HorizontalTextAlignment = TextAlignment.Center;
 						eventLabel.Text = ev.LongName;
 						newStackLayout.Children.Add(eventLabel, 0, 0);
+						newStackLayout.Children.Add(panel, 0, 0);
 					}
 
 					newStackLayout.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command(() => {
