@@ -127,6 +127,18 @@ namespace SollaRo.Tests
         {
             var device = await Device.Start();
 
+            // A first download that fails on a server error brings the selection page back.
+            AppSettings.API_BASE_URL = Device.Server.BaseUrl.Replace("/api", "/down");
+            try
+            {
+                await device.SelectEvent(Summit);
+                await device.Answer("Download Event", true);
+                await device.Until(() => Launcher.DeviceLauncher.OpenAlerts.Any(a => a.Title == "Unavailable"));
+            }
+            finally { AppSettings.API_BASE_URL = Device.Server.BaseUrl; }
+            await device.Answer("Unavailable", true);
+            await device.Until(() => device.Top is EventSelectionPage);
+
             await device.SelectEvent("Fabrikam Health Forum");
             await device.Answer("Download Event", true);
             await device.Answer("Unavailable", true);
@@ -165,6 +177,8 @@ namespace SollaRo.Tests
             Assert.Equal(1, await device.Run(() => device.Menu.Navigation.NavigationStack.Count));
             var sessions = await App.Database.GetSessionsForSectionAsync(Guid.Parse("5ec00000-0000-0000-0000-000000000004"));
             Assert.Equal(new[] { "Opening Keynote", "Cloud Patterns", "Data at Scale", "Mobile Futures", "Closing Panel" }, sessions.Select(s => s.Title));
+            // Each session the batch updated fetches its details when first opened, whatever order the batch came in.
+            Assert.All(sessions, s => Assert.True(s.ShouldUpdateDescription, s.Title));
             Assert.DoesNotContain("Last Year", Device.Output);
         }
     }

@@ -88,6 +88,15 @@ namespace SollaRo.Forms.Views
                     (Application.Current.MainPage as NavigationPage).BarBackgroundColor = Color.FromHex ("#" + evt.HeaderBackgroundColor);
                     App.FileHelper.SetNavigationBarColors ("#" + evt.HeaderBackgroundColor, "#" + evt.HeaderForegroundColor);
                 }
+                else
+                {
+                    // Nothing of the event is stored, as when its first download failed offline
+                    // or on a server error, so the selection page comes back instead of the menu.
+                    App.StorageManager.Save (AppConstants.kCurrentEventId, null);
+                    await DisplayAlert ("Unavailable", "This Event is currently unavailable. Please select another Event to continue.", "Ok");
+                    await Navigation.PopAsync ();
+                    return;
+                }
 
                 // The menu is inserted beneath the current root and then everything above it is
                 // popped, which makes the menu the new root and removes this page from the stack.
@@ -230,16 +239,15 @@ namespace SollaRo.Forms.Views
             if (content.Sessions != null)
             {
                 lastUpdate = App.StorageManager.StringForKey (AppConstants.LastUpdate_SessionsForSection + CurrentEventId) ?? "0";
+                var sessionsLastUpdate = lastUpdate;
                 foreach (var session in content.Sessions)
                 {
-                    // Only sessions newer than the highest LastUpdate seen so far get
-                    // ShouldUpdateDescription set, so within a batch this depends on the order the
-                    // sessions arrive in.
+                    // Every session newer than the stored LastUpdate gets ShouldUpdateDescription
+                    // set, whatever order the sessions arrive in.
                     if (session.LastUpdate.CompareTo (lastUpdate) > 0)
-                    {
                         lastUpdate = session.LastUpdate;
+                    if (session.LastUpdate.CompareTo (sessionsLastUpdate) > 0)
                         session.ShouldUpdateDescription = true;
-                    }
                     
                     if (session.isActive == 0)
                         await App.Database.DeleteSessionItem (session);
