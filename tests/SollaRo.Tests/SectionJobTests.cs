@@ -23,6 +23,19 @@ namespace SollaRo.Tests
             return await device.Run(() => Html(device.Top));
         }
 
+        /// <summary>Opens an item's details while the service holds one more row, changed since the download.</summary>
+        static async Task<string> DetailsWithServiceRow(Device device, string list, string row, Func<Task> open)
+        {
+            var node = System.Text.Json.Nodes.JsonNode.Parse(row);
+            Device.Server.Data[list].AsArray().Add(node);
+            try
+            {
+                await open();
+                return await DetailsHtml(device);
+            }
+            finally { Device.Server.Data[list].AsArray().Remove(node); }
+        }
+
         [Fact]
         public async Task MenuListsSectionsWithIconsLogoAndAdsAndOpensEachSectionType()
         {
@@ -114,10 +127,12 @@ namespace SollaRo.Tests
             Assert.Equal(new[] { "A", "  Ada Lovelace", "  Alan Turing", "B", "  Barbara Liskov", "G", "  Grace Hopper" }, device.Rows(list));
             await device.Until(() => device.Top.FindByName<BannerAdView>("ViewBannerAd").CurrentAd?.Name == "Speaker Sponsor");
 
-            await device.Select<SpeakerItem>(list, s => s.DisplayName == "Ada Lovelace");
-            var html = await DetailsHtml(device);
+            var html = await DetailsWithServiceRow(device, "SessionSpeakerLinks",
+                "{\"Id\":\"11c00000-0000-0000-0000-000000000006\",\"SessionID\":\"5e550000-0000-0000-0000-000000000003\",\"SpeakerID\":\"5be00000-0000-0000-0000-000000000001\",\"LastUpdate\":\"2027-02-01T00:00:00\",\"SortOrder\":6,\"isActive\":1,\"EventID\":\"e0000000-0000-0000-0000-000000000001\"}",
+                () => device.Select<SpeakerItem>(list, s => s.DisplayName == "Ada Lovelace"));
             Assert.Contains("Ada Lovelace is Chief Engineer at Analytical Engines.", html);
             Assert.Contains("linkback://session/5e550000-0000-0000-0000-000000000001", html);
+            Assert.Contains("linkback://session/5e550000-0000-0000-0000-000000000003", html);
             Assert.Contains("Tuesday, May 4, 9:00 AM - 10:00 AM", html);
             Assert.Contains("Engines Paper", html);
         }
@@ -142,9 +157,11 @@ namespace SollaRo.Tests
                 "Tuesday, May 4, 10:30 AM", "  Cloud Patterns | Room A | 10:30 AM - 11:30 AM", "  Data at Scale | Room B | 10:30 AM - 11:30 AM" },
                 device.Rows(sessions));
 
-            await device.Select<SessionListItem>(sessions, s => s.Name == "Cloud Patterns");
-            var html = await DetailsHtml(device);
+            var html = await DetailsWithServiceRow(device, "SessionSpeakerLinks",
+                "{\"Id\":\"11c00000-0000-0000-0000-000000000006\",\"SessionID\":\"5e550000-0000-0000-0000-000000000002\",\"SpeakerID\":\"5be00000-0000-0000-0000-000000000001\",\"LastUpdate\":\"2027-02-01T00:00:00\",\"SortOrder\":6,\"isActive\":1,\"EventID\":\"e0000000-0000-0000-0000-000000000001\"}",
+                () => device.Select<SessionListItem>(sessions, s => s.Name == "Cloud Patterns"));
             Assert.Contains("Cloud Patterns: what the session covers.", html);
+            Assert.Contains("linkback://speaker/5be00000-0000-0000-0000-000000000001", html);
             Assert.Contains("Tuesday, May 4, 10:30 AM - 11:30 AM", html);
         }
 
@@ -155,10 +172,12 @@ namespace SollaRo.Tests
             var list = await device.OpenSectionList<ExhibitorsPage>("Exhibitors", "ExhibitorsListView");
             Assert.Equal(new[] { "A", "  Acme Robotics | B1", "B", "  Blue Yonder | B2", "  Bright Labs | B2" }, device.Rows(list));
 
-            await device.Select<ExhibitorListItem>(list, e => e.Name == "Acme Robotics");
-            var html = await DetailsHtml(device);
+            var html = await DetailsWithServiceRow(device, "ItemAttachments",
+                "{\"Id\":\"a7a00000-0000-0000-0000-000000000005\",\"Title\":\"Acme Price List\",\"ItemURL\":\"https://www.example.org/files/acme-prices.pdf\",\"LastUpdate\":\"2027-02-01T00:00:00\",\"SortOrder\":5,\"isActive\":1,\"EventID\":\"e0000000-0000-0000-0000-000000000001\",\"LinkID\":\"e7b00000-0000-0000-0000-000000000001\"}",
+                () => device.Select<ExhibitorListItem>(list, e => e.Name == "Acme Robotics"));
             Assert.Contains("Acme Robotics shows its latest work at booth B1.", html);
             Assert.Contains("acme-brochure.pdf", html);
+            Assert.Contains("acme-prices.pdf", html);
         }
 
         [Fact]

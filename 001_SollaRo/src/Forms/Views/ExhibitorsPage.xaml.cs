@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SollaRo.Forms.Models;
@@ -42,7 +43,7 @@ namespace SollaRo.Forms.Views
                     await App.Database.SaveExhibitorItem(item);
 
 					//Update Attachments                 
-                    UpdateAttachmentsForExhibitor(item, updatedItem.Attachments);
+                    await UpdateAttachmentsForExhibitor(item, updatedItem.Attachments);
                 }
             }
 
@@ -56,8 +57,11 @@ namespace SollaRo.Forms.Views
 		/// Attachments with isActive of zero are deleted; others update the stored copy when its Id
 		/// exists locally, or are inserted with LinkID set to this exhibitor.
 		/// </summary>
-		async void UpdateAttachmentsForExhibitor(ExhibitorItem item, List<ItemAttachment> attachments)
+		async Task UpdateAttachmentsForExhibitor(ExhibitorItem item, List<ItemAttachment> attachments)
 		{
+			// A reply without an attachment list changes nothing.
+			if (attachments == null)
+				return;
 			var currItems = await App.Database.GetAttachmentsForLinkIdAsync(item.Id);
             foreach(var attachment in attachments)
             {

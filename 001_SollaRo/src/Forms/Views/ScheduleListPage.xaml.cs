@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using SollaRo.Forms.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -174,10 +175,9 @@ namespace SollaRo.Forms.Views
                     item.Description = updatedItem.Description;
                     await App.Database.SaveSessionItem(item);
 
-                    // These are async void, so they are not awaited; the detail page may open
-                    // before speakers and attachments are saved.
-                    UpdateSpeakersForSession(item, updatedItem.Speakers);
-                    UpdateAttachmentLinks(item, updatedItem.Attachments);
+                    // Speakers and attachments are saved before the detail page is built.
+                    await UpdateSpeakersForSession(item, updatedItem.Speakers);
+                    await UpdateAttachmentLinks(item, updatedItem.Attachments);
                 }
             }
 
@@ -192,7 +192,7 @@ namespace SollaRo.Forms.Views
 
 
 
-        async void UpdateSpeakersForSession(SessionItem item, List<SpeakerItem> speakers)
+        async Task UpdateSpeakersForSession(SessionItem item, List<SpeakerItem> speakers)
         {
             if (speakers != null)
             {
@@ -281,7 +281,7 @@ namespace SollaRo.Forms.Views
             }
         }
 
-        async void UpdateAttachmentLinks(SessionItem session, List<ItemAttachment> attachments)
+        async Task UpdateAttachmentLinks(SessionItem session, List<ItemAttachment> attachments)
         {
             if (attachments != null)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace SollaRo.Forms.Views
 {
@@ -64,11 +65,9 @@ namespace SollaRo.Forms.Views
                     // The speaker is saved before sessions and attachments, which both link back
                     // to speaker.Id.
                     await App.Database.SaveSpeakerItem(selectedItem);
-                    // These helpers are async void and are not awaited, so their writes may still
-                    // run while the details page builds its HTML, and their exceptions are not
-                    // seen here.
-                    this.UpdateSessionsForSpeaker(selectedItem,updatedItem.Sessions);
-                    this.UpdateAttachmentLinks(selectedItem,updatedItem.Attachments);
+                    // Sessions and attachments are saved before the details page builds its HTML.
+                    await this.UpdateSessionsForSpeaker(selectedItem,updatedItem.Sessions);
+                    await this.UpdateAttachmentLinks(selectedItem,updatedItem.Attachments);
 
                 }
             }
@@ -87,10 +86,12 @@ namespace SollaRo.Forms.Views
         /// Inactive attachments from the server are deleted; active ones update an existing row
         /// with the same Id or are inserted, and are always relinked to this speaker.
         /// </summary>
-        private async void UpdateAttachmentLinks(SpeakerItem speaker, List<ItemAttachment> attachments)
+        private async Task UpdateAttachmentLinks(SpeakerItem speaker, List<ItemAttachment> attachments)
         {
+            // As with sessions, a null attachment list changes nothing.
+            if (attachments == null)
+                return;
             var currItems = await App.Database.GetAttachmentsForLinkIdAsync(speaker.Id);
-            // Unlike sessions, a null attachment list throws here.
             foreach (var attachment in attachments)
             {
                 if (attachment.isActive != 0)
@@ -124,7 +125,7 @@ namespace SollaRo.Forms.Views
         /// Sessions keep the server's order as link SortOrder: the first listed gets 0, the next 1,
         /// and so on, whether the link is new or existing.
         /// </summary>
-        private async void UpdateSessionsForSpeaker(SpeakerItem speaker, List<SessionItem> sessions)
+        private async Task UpdateSessionsForSpeaker(SpeakerItem speaker, List<SessionItem> sessions)
         {
             if (sessions != null)
             {
