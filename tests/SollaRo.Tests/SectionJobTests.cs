@@ -96,9 +96,12 @@ namespace SollaRo.Tests
             await device.Until(() => device.Top is SpeakersPage);
             await device.Run(() => device.Top.Navigation.PopAsync());
 
+            var outputBefore = Device.Output.Length;
+            await device.Follow(webView, "agenda.html");
             await device.Follow(webView, "https://www.example.org/summit");
             await device.Until(() => Device.Output.Contains("Browser opens https://www.example.org/summit"));
             await device.Until(() => Device.Output.Contains("Analytics: URL {EventID=" + SummitId));
+            Assert.DoesNotContain("Unhandled on the main thread", Device.Output.Substring(outputBefore));
         }
 
         [Fact]
@@ -239,10 +242,13 @@ namespace SollaRo.Tests
             Assert.Contains("Ada Lovelace", await DetailsHtml(device));
             await device.Run(() => device.Top.Navigation.PopAsync());
 
+            var outputBefore = Device.Output.Length;
             await device.Follow(webView, "linkback://speaker/not-a-guid");
+            await device.Follow(webView, "agenda.html");
             await device.Follow(webView, "https://www.example.org/files/keynote-slides.pdf");
             await device.Until(() => Device.Output.Contains("Browser opens https://www.example.org/files/keynote-slides.pdf"));
             Assert.Same(session, await device.Run(() => device.Top));
+            Assert.DoesNotContain("Unhandled on the main thread", Device.Output.Substring(outputBefore));
         }
 
         [Fact]

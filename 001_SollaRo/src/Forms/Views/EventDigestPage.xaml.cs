@@ -128,11 +128,11 @@ namespace SollaRo.Forms.Views
 						}
 					}
 				}
-                else 
+                else if (e.Cancel && Uri.TryCreate(e.Url, UriKind.Absolute, out var uri))
 				{
-					// Any URL that is not a linkback, including the first page load, is handed to
-					// the system browser.
-					Device.OpenUri(new Uri(e.Url));
+					// Any other cancelled URL with an absolute address is handed to the system
+					// browser; the first page load, which is let through, stays here.
+					Device.OpenUri(uri);
 					AnalyticsTracker.TrackSelectedURL(currentEventId, e.Url);
 				}
 			}

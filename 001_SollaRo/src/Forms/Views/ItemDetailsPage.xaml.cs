@@ -52,8 +52,8 @@ namespace SollaRo.Forms.Views
                 var urlInternalPath = e.Url.Split('/');
                 if (urlInternalPath != null && urlInternalPath.Count() > 0)
                 {
-                    // The scheme is matched case-insensitively. Any other link opens in the device
-                    // browser.
+                    // The scheme is matched case-insensitively. Any other cancelled link with an
+                    // absolute address opens in the device browser.
                     if (urlInternalPath[0].ToUpper().Equals("LINKBACK:"))
                     {
                         if (urlInternalPath.Count() >= 4)
@@ -109,8 +109,8 @@ namespace SollaRo.Forms.Views
                             }
                         }
                     }
-                    else
-                        Device.OpenUri(new Uri(e.Url));
+                    else if (e.Cancel && Uri.TryCreate(e.Url, UriKind.Absolute, out var uri))
+                        Device.OpenUri(uri);
                 }
             };
             DetailsWebView.Source = htmlssrc;
