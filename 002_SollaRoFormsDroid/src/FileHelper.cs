@@ -111,7 +111,14 @@ namespace SollaRo.Forms.Droid
                 if (saveFile)
                 {
                     Console.WriteLine("Saving file");
-                    await DownloadFileFromUrl(url, directory, filename);
+                    try
+                    {
+                        await DownloadFileFromUrl(url, directory, filename);
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
                     Console.WriteLine("File saved");
 
                     // Without displayDefault the view already shows the URL, so it is not swapped

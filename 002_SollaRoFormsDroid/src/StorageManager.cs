@@ -21,9 +21,8 @@ namespace SollaRo.Forms.Droid
 
         public double DoubleForKey(string key)
         {
-            // Stored as a float, so doubles lose precision, e.g. 0.1 comes back as about
-            // 0.100000001.
-            return prefs.GetFloat(key, 0.0f);
+            // Stored as the double's 64 bits, so the value comes back exactly.
+            return System.BitConverter.Int64BitsToDouble(prefs.GetLong(key, 0));
         }
 
         public void Init()
@@ -44,7 +43,7 @@ namespace SollaRo.Forms.Droid
         {
             // Apply writes asynchronously; a read right after sees the new value in memory, but a
             // crash before the write can lose it.
-            prefs.Edit().PutFloat(key, (float)value).Apply();
+            prefs.Edit().PutLong(key, System.BitConverter.DoubleToInt64Bits(value)).Apply();
         }
 
         public void Save(string key, bool value)

@@ -148,8 +148,8 @@ namespace Android.Content
     public interface ISharedPreferences
     {
         bool GetBoolean(string key, bool defValue);
-        float GetFloat(string key, float defValue);
         int GetInt(string key, int defValue);
+        long GetLong(string key, long defValue);
         string GetString(string key, string defValue);
         ISharedPreferencesEditor Edit();
     }
@@ -157,8 +157,8 @@ namespace Android.Content
     public interface ISharedPreferencesEditor
     {
         ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor PutFloat(string key, float value);
         ISharedPreferencesEditor PutInt(string key, int value);
+        ISharedPreferencesEditor PutLong(string key, long value);
         ISharedPreferencesEditor PutString(string key, string value);
         void Apply();
     }
@@ -194,8 +194,8 @@ namespace Android.Preferences
             static T Get<T>(string key, T defValue, Func<string, T> parse) => Load().TryGetValue(key, out var value) ? parse(value) : defValue;
 
             public bool GetBoolean(string key, bool defValue) => Get(key, defValue, bool.Parse);
-            public float GetFloat(string key, float defValue) => Get(key, defValue, v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
             public int GetInt(string key, int defValue) => Get(key, defValue, int.Parse);
+            public long GetLong(string key, long defValue) => Get(key, defValue, long.Parse);
             public string GetString(string key, string defValue) => Get(key, defValue, v => v);
 
             public ISharedPreferencesEditor Edit() => new FilePreferences();
@@ -207,8 +207,8 @@ namespace Android.Preferences
             }
 
             public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value.ToString());
-            public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
             public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value.ToString());
+            public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value.ToString());
             public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
 
             public void Apply()

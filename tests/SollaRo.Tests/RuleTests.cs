@@ -30,13 +30,20 @@ namespace SollaRo.Tests
             await device.Until(() => File.Exists(cached) && new FileInfo(cached).Length > 0);
             Assert.Equal(cached, App.FileHelper.GetPathForDownloadedImageFromUrl(url, new() { "Images" }));
             Assert.Null(App.FileHelper.GetPathForDownloadedImageFromUrl(Device.Server.BaseUrl + "/", new() { "Images" }));
+            var outputBefore = Device.Output.Length;
+            await device.Run(() => App.FileHelper.LoadImageFromUrl(Device.Server.BaseUrl.Replace("/api", "/missing.png"), new Image(), new() { "Images" }));
+            await device.Until(() => Device.Server.Requests.Contains("/missing.png"));
+            await Task.Delay(500);
+            Assert.DoesNotContain("Unhandled on the main thread", Device.Output.Substring(outputBefore));
 
             App.StorageManager.Save("kept", "value");
             App.StorageManager.Save("removed", "value");
             App.StorageManager.Save("removed", null);
+            ((Forms.Droid.StorageManager)App.StorageManager).Save("precise", 0.1);
             await Device.Restart();
             Assert.Equal("value", App.StorageManager.StringForKey("kept"));
             Assert.Null(App.StorageManager.StringForKey("removed"));
+            Assert.Equal(0.1, ((Forms.Droid.StorageManager)App.StorageManager).DoubleForKey("precise"));
 
             var orientation = DependencyService.Get<IDeviceOrientation>();
             Android.Views.Display.CurrentRotation = Android.Views.SurfaceOrientation.Rotation270;
