@@ -23,6 +23,10 @@ namespace SollaRo.Tests
             return await device.Run(() => Html(device.Top));
         }
 
+        /// <summary>A link between the session and Ada Lovelace, as a row of the service's data.</summary>
+        static string LinkToAda(string sessionId) => "{\"Id\":\"11c00000-0000-0000-0000-000000000006\",\"SessionID\":\"" + sessionId +
+            "\",\"SpeakerID\":\"5be00000-0000-0000-0000-000000000001\",\"LastUpdate\":\"2027-02-01T00:00:00\",\"SortOrder\":6,\"isActive\":1,\"EventID\":\"e0000000-0000-0000-0000-000000000001\"}";
+
         /// <summary>Opens an item's details while the service holds one more row, changed since the download.</summary>
         static async Task<string> DetailsWithServiceRow(Device device, string list, string row, Func<Task> open)
         {
@@ -130,8 +134,7 @@ namespace SollaRo.Tests
             Assert.Equal(new[] { "A", "  Ada Lovelace", "  Alan Turing", "B", "  Barbara Liskov", "G", "  Grace Hopper" }, device.Rows(list));
             await device.Until(() => device.Top.FindByName<BannerAdView>("ViewBannerAd").CurrentAd?.Name == "Speaker Sponsor");
 
-            var html = await DetailsWithServiceRow(device, "SessionSpeakerLinks",
-                "{\"Id\":\"11c00000-0000-0000-0000-000000000006\",\"SessionID\":\"5e550000-0000-0000-0000-000000000003\",\"SpeakerID\":\"5be00000-0000-0000-0000-000000000001\",\"LastUpdate\":\"2027-02-01T00:00:00\",\"SortOrder\":6,\"isActive\":1,\"EventID\":\"e0000000-0000-0000-0000-000000000001\"}",
+            var html = await DetailsWithServiceRow(device, "SessionSpeakerLinks", LinkToAda("5e550000-0000-0000-0000-000000000003"),
                 () => device.Select<SpeakerItem>(list, s => s.DisplayName == "Ada Lovelace"));
             Assert.Contains("Ada Lovelace is Chief Engineer at Analytical Engines.", html);
             Assert.Contains("linkback://session/5e550000-0000-0000-0000-000000000001", html);
@@ -160,8 +163,7 @@ namespace SollaRo.Tests
                 "Tuesday, May 4, 10:30 AM", "  Cloud Patterns | Room A | 10:30 AM - 11:30 AM", "  Data at Scale | Room B | 10:30 AM - 11:30 AM" },
                 device.Rows(sessions));
 
-            var html = await DetailsWithServiceRow(device, "SessionSpeakerLinks",
-                "{\"Id\":\"11c00000-0000-0000-0000-000000000006\",\"SessionID\":\"5e550000-0000-0000-0000-000000000002\",\"SpeakerID\":\"5be00000-0000-0000-0000-000000000001\",\"LastUpdate\":\"2027-02-01T00:00:00\",\"SortOrder\":6,\"isActive\":1,\"EventID\":\"e0000000-0000-0000-0000-000000000001\"}",
+            var html = await DetailsWithServiceRow(device, "SessionSpeakerLinks", LinkToAda("5e550000-0000-0000-0000-000000000002"),
                 () => device.Select<SessionListItem>(sessions, s => s.Name == "Cloud Patterns"));
             Assert.Contains("Cloud Patterns: what the session covers.", html);
             Assert.Contains("linkback://speaker/5be00000-0000-0000-0000-000000000001", html);
