@@ -23,7 +23,7 @@ namespace SollaRo.Forms.Droid
             return System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
         }
 
-        public void SetNavigationBarColors(string hexColor, string b)
+        public void SetNavigationBarColors(string hexColor, string foregroundHexColor)
         {
             var test = Color.FromHex(hexColor);
         }

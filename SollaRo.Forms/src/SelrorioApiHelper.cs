@@ -252,16 +252,12 @@ namespace SollaRo
             return new List<SectionItem>();
         }
 
-        /// <summary>
-        /// The argument is named eventId but goes into the same path position that the section
-        /// calls use.
-        /// </summary>
-        public async Task<List<SpeakerItem>> GetSpeakersForSectionAsync(Guid eventId, string lastUpdate)
+        public async Task<List<SpeakerItem>> GetSpeakersForSectionAsync(Guid sectionId, string lastUpdate)
         {
             try
             {
                 var item = JsonConvert.DeserializeObject<List<SpeakerItem>>
-                    (await client.GetStringAsync(ApiBaseUrl + "/SimpleSpeakers/" + eventId + "/" + lastUpdate));
+                    (await client.GetStringAsync(ApiBaseUrl + "/SimpleSpeakers/" + sectionId + "/" + lastUpdate));
 
                 return item;
             }
@@ -308,12 +304,12 @@ namespace SollaRo
             return null;
         }
 
-        public async Task<List<SessionItem>> GetSessionsForSectionAsync(Guid eventId, string lastUpdate)
+        public async Task<List<SessionItem>> GetSessionsForSectionAsync(Guid sectionId, string lastUpdate)
         {
             try
             {
                 var item = JsonConvert.DeserializeObject<List<SessionItem>>
-                    (await client.GetStringAsync(ApiBaseUrl + "/Sessions/" + eventId + "/" + lastUpdate));
+                    (await client.GetStringAsync(ApiBaseUrl + "/Sessions/" + sectionId + "/" + lastUpdate));
 
                 return item;
             }

@@ -24,7 +24,7 @@ namespace SollaRo.Forms.Models
             return await database.Table<BannerAd>().Where(n => n.EventID == id && n.ShowOnMainMenu == true).OrderBy(n => n.SortOrder).ToListAsync();
         }
 
-        public async Task<List<BannerAd>> GetBannerAdsForSectionAsnc(Guid sectionId)
+        public async Task<List<BannerAd>> GetBannerAdsForSectionAsync(Guid sectionId)
         {
             // FirstAsync throws when the section does not exist, unlike the FirstOrDefault lookups
             // elsewhere.

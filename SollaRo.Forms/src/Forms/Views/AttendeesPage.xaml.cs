@@ -123,7 +123,7 @@ namespace SollaRo.Forms.Views
 
             AttendeesListView.ItemsSource = groups;
 
-            var banners = await App.Database.GetBannerAdsForSectionAsnc(SectionID);
+            var banners = await App.Database.GetBannerAdsForSectionAsync(SectionID);
 
             ViewBannerAd.SetAds(banners);
 		}

@@ -117,12 +117,12 @@ namespace SollaRo.Forms.Views
             EventItem appEvent = await App.Database.GetEventAsync(currentEventId);
 
             // group items by first letter
-            foreach (ContentListItem evt in items) {
-                if (evt != null) {
+            foreach (ContentListItem item in items) {
+                if (item != null) {
                     // Grouping relies on the list being sorted by Title first; the key is the
                     // upper-cased first character, so "apple" and "Avocado" share group "A". An
                     // empty Title would throw here.
-                    string key = evt.Title [0].ToString ().ToUpper ();
+                    string key = item.Title [0].ToString ().ToUpper ();
 
                     // do we need a new group or keep grouping
                     if (string.IsNullOrEmpty (currentGroup.Name) || key.CompareTo (currentGroup.Name) != 0) {
@@ -138,7 +138,7 @@ namespace SollaRo.Forms.Views
                         };
                     }
 					
-                    currentGroup.Add (evt);
+                    currentGroup.Add (item);
                 }
             }
 
@@ -150,7 +150,7 @@ namespace SollaRo.Forms.Views
             ContentListItemListView.ItemsSource = groups;
 
             // Banners
-            List<BannerAd> banners = await App.Database.GetBannerAdsForSectionAsnc(sectionId);
+            List<BannerAd> banners = await App.Database.GetBannerAdsForSectionAsync(sectionId);
 
             // set into banner view
             ViewBannerAd.SetAds (banners);

@@ -19,55 +19,55 @@ namespace SollaRo.Forms.Views
 		/// Only the delete image becomes Content, so the move commands are wired but cannot be
 		/// tapped while it holds the panel.
 		/// </summary>
-		public static EditPanel CreatePanel(EventItem ev,int wdth,int hght,ICommand MoveLeftClicked,ICommand MoveRightClicked,ICommand DeleteClicked)
+		public static EditPanel CreatePanel(EventItem ev,int width,int height,ICommand MoveLeftClicked,ICommand MoveRightClicked,ICommand DeleteClicked)
 		{
-			var EdtPanel = new EditPanel()
+			var panel = new EditPanel()
 			{
 				BackgroundColor = Color.FromRgba(0, 0, 0,0.35),
-				WidthRequest = wdth,
-				HeightRequest = hght,
+				WidthRequest = width,
+				HeightRequest = height,
 				IsVisible = false,
 				Model = ev,
 				Opacity=0
 			};
 			// No Source is set, so this image shows nothing.
-			EdtPanel.ImgMoveLeft = new Image()
+			panel.ImgMoveLeft = new Image()
 			{
 				WidthRequest = 40,
 				HeightRequest = 40,
 			};
-			EdtPanel.ImgMoveRight = new Image()
+			panel.ImgMoveRight = new Image()
 			{
 				WidthRequest = 40,
 				HeightRequest = 40,
 				Source = "right_arrow_icon"
 			};
-			EdtPanel.ImgDelete = new Image()
+			panel.ImgDelete = new Image()
 			{
 				WidthRequest = 40,
 				HeightRequest = 40,
 				Source = "trash_icon_round"
 			};
 
-			EdtPanel.ImgMoveLeft.GestureRecognizers.Add(new TapGestureRecognizer()
+			panel.ImgMoveLeft.GestureRecognizers.Add(new TapGestureRecognizer()
 			{
 				Command = MoveLeftClicked
 			});
-			EdtPanel.ImgMoveRight.GestureRecognizers.Add(new TapGestureRecognizer()
+			panel.ImgMoveRight.GestureRecognizers.Add(new TapGestureRecognizer()
 			{
 				Command = MoveRightClicked
 			});
-			EdtPanel.ImgDelete.GestureRecognizers.Add(new TapGestureRecognizer()
+			panel.ImgDelete.GestureRecognizers.Add(new TapGestureRecognizer()
 			{
 				Command = DeleteClicked
 			});
-			// Centred so the delete icon sits in the middle of the overlay at any wdth and hght.
-			EdtPanel.ImgDelete.HorizontalOptions = LayoutOptions.Center;
-			EdtPanel.ImgDelete.VerticalOptions = LayoutOptions.Center;
+			// Centred so the delete icon sits in the middle of the overlay at any width and height.
+			panel.ImgDelete.HorizontalOptions = LayoutOptions.Center;
+			panel.ImgDelete.VerticalOptions = LayoutOptions.Center;
 
-			EdtPanel.Content = EdtPanel.ImgDelete;
+			panel.Content = panel.ImgDelete;
 
-			return EdtPanel;
+			return panel;
 		}
 	}
 }

@@ -38,8 +38,8 @@ namespace SollaRo.Forms.Views
 			}
 			else
 			{
-				var assembley = typeof(EventDigestPage).GetTypeInfo().Assembly;
-				Stream stream = assembley.GetManifestResourceStream("SollaRo.Forms.HtmlTemplates.DefaultEventDigest.html");
+				var assembly = typeof(EventDigestPage).GetTypeInfo().Assembly;
+				Stream stream = assembly.GetManifestResourceStream("SollaRo.Forms.HtmlTemplates.DefaultEventDigest.html");
 				string text = "";
 				using (var reader = new System.IO.StreamReader(stream))
 				{
@@ -89,9 +89,9 @@ namespace SollaRo.Forms.Views
 									newHtmlString = await parser.GetSessionItemHtmlAsync(sesitem);
 									break;
 								case "speaker":
-									var seritem = await App.Database.GetSpeakerItemAsync(linkId);
-									AnalyticsTracker.TrackSelectedItem(seritem);
-									newHtmlString = await parser.GetSpeakerHtmlAsync(seritem);
+									var spkitem = await App.Database.GetSpeakerItemAsync(linkId);
+									AnalyticsTracker.TrackSelectedItem(spkitem);
+									newHtmlString = await parser.GetSpeakerHtmlAsync(spkitem);
 									break;
 								case "exhibitor":
 									var exitem = await App.Database.GetExhibitorItemAsync(linkId);
@@ -140,33 +140,33 @@ namespace SollaRo.Forms.Views
 
 		async void SectionItemSelected (SectionItem item)
 		{
-			ContentPage newptg = null;
-			// Matching is case-insensitive. Unknown section types leave newptg null and navigate
+			ContentPage page = null;
+			// Matching is case-insensitive. Unknown section types leave page null and navigate
 			// nowhere.
 			switch (item.SectionType.ToUpper())
 			{
 				case "ATTENDEES":
-				        newptg = new AttendeesPage(item.Id);
+				        page = new AttendeesPage(item.Id);
 						break;
 				case "SPEAKERS":
-						newptg = new SpeakersPage(item.Id);
+						page = new SpeakersPage(item.Id);
 						break;
 				case "SCHEDULE":
-						newptg = new ScheduleDaysListPage(item.Id);
+						page = new ScheduleDaysListPage(item.Id);
 						break;
 				case "EXHIBITORS":
-					    newptg = new ExhibitorsPage(item.Id);
+					    page = new ExhibitorsPage(item.Id);
 						break;
 				case "CONTENTLIST":
-						newptg = new ContentListPage(item.Id);
+						page = new ContentListPage(item.Id);
 						break;
 				case "MAPS":
-						newptg = new MapsListPage(item.Id);
+						page = new MapsListPage(item.Id);
 						break;
 			}
-			if (newptg != null) 
+			if (page != null) 
 			{
-				await Navigation.PushAsync(newptg);
+				await Navigation.PushAsync(page);
 			}
 
 		}

@@ -172,9 +172,9 @@ namespace SollaRo.Forms.Views
 					// Panels are collected so the Edit button can fade them; each rebuild starts
 					// the list afresh.
 					panels.Add(panel);
-					Grid newStackLayout = new Grid();
-					newStackLayout.WidthRequest = panelWidth;
-					newStackLayout.RowDefinitions.Add(new RowDefinition() { Height = panelHeight });
+					Grid eventTile = new Grid();
+					eventTile.WidthRequest = panelWidth;
+					eventTile.RowDefinitions.Add(new RowDefinition() { Height = panelHeight });
 					if (!string.IsNullOrEmpty(ev.BannerURL))
 					{
 						Image eventImage = new Image();
@@ -183,9 +183,9 @@ namespace SollaRo.Forms.Views
 						eventImage.HorizontalOptions = LayoutOptions.FillAndExpand;
 						eventImage.Aspect = Aspect.AspectFit;
 						App.FileHelper.LoadImageFromUrl(ev.BannerURL, eventImage, new List<string>() { "Images" });
-						newStackLayout.Children.Add(eventImage, 0, 0);
+						eventTile.Children.Add(eventImage, 0, 0);
 						// The edit panel sits in the same cell as the banner so it overlays it.
-						newStackLayout.Children.Add(panel,0,0);
+						eventTile.Children.Add(panel,0,0);
 					}
 					else
 					{
@@ -195,14 +195,14 @@ namespace SollaRo.Forms.Views
 						eventLabel.VerticalTextAlignment = TextAlignment.Center;
 						eventLabel.HorizontalTextAlignment = TextAlignment.Center;
 						eventLabel.Text = ev.LongName;
-						newStackLayout.Children.Add(eventLabel, 0, 0);
-						newStackLayout.Children.Add(panel, 0, 0);
+						eventTile.Children.Add(eventLabel, 0, 0);
+						eventTile.Children.Add(panel, 0, 0);
 					}
 
-					newStackLayout.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command(() => {
+					eventTile.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command(() => {
 						EventSelected(ev);
 					}) });
-					ScrollviewContent.Children.Add(newStackLayout);
+					ScrollviewContent.Children.Add(eventTile);
 				}
 			}
 		}

@@ -36,7 +36,7 @@ namespace SollaRo.Forms.Views
             // Called once here and again at the end of ShowSplash and FetchEventContent; it only
             // navigates once both flags are set, so whichever of the two finishes last triggers
             // the move to the menu.
-            NavigateToDetials ();
+            NavigateToDetails ();
         }
 
         async void ShowSplash ()
@@ -71,10 +71,10 @@ namespace SollaRo.Forms.Views
             // This is reached even when the event has no splash screens, so an empty list lets
             // navigation go ahead as soon as the content has been fetched.
             AllSplashesDisplayed = true;
-            NavigateToDetials ();
+            NavigateToDetails ();
         }
 
-        async void NavigateToDetials ()
+        async void NavigateToDetails ()
         {
             // Both flags start false and are only ever set to true, so this check passes only
             // after both the splash loop and the content fetch have finished.
@@ -327,7 +327,7 @@ namespace SollaRo.Forms.Views
             }
 
             AllContentFetched = true;
-            NavigateToDetials ();
+            NavigateToDetails ();
         }
 	}
 }

@@ -189,7 +189,7 @@ namespace SollaRo.Forms.Views
            
 			ExhibitorsListView.ItemsSource = groups;
 
-            var bannerAds = await App.Database.GetBannerAdsForSectionAsnc(sectionId);
+            var bannerAds = await App.Database.GetBannerAdsForSectionAsync(sectionId);
             ViewBannerAd.SetAds(bannerAds);
         }
     }

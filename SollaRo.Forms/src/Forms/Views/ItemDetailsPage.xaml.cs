@@ -38,8 +38,8 @@ namespace SollaRo.Forms.Views
         }
         public void LoadHtmlString(string htmlString)
         {
-            HtmlWebViewSource htmlssrc = new HtmlWebViewSource();
-            htmlssrc.Html = htmlString;
+            HtmlWebViewSource htmlsrc = new HtmlWebViewSource();
+            htmlsrc.Html = htmlString;
 
             DetailsWebView.Navigating += async (object o, WebNavigatingEventArgs e) =>
             {
@@ -113,7 +113,7 @@ namespace SollaRo.Forms.Views
                         Device.OpenUri(uri);
                 }
             };
-            DetailsWebView.Source = htmlssrc;
+            DetailsWebView.Source = htmlsrc;
         }
 
         public void LoadUrl(string urlString)

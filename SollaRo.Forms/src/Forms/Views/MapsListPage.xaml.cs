@@ -76,10 +76,10 @@ namespace SollaRo.Forms.Views
             // and the next load refetches.
             App.StorageManager.Save (kLastUpdate, lastUpdate);
 
-            var loacalData = await App.Database.GetMapsForSectionAsync (id);
+            var localData = await App.Database.GetMapsForSectionAsync (id);
             // Maps are shown by SortOrder from the database, not in the order the server returned
             // them.
-            items = loacalData.OrderBy (n => n.SortOrder).ToList ();
+            items = localData.OrderBy (n => n.SortOrder).ToList ();
 
             var list = new List<ListViewItemWithTitleAndSubtitle> ();
             foreach (MapItem item in items) {
@@ -93,7 +93,7 @@ namespace SollaRo.Forms.Views
             }
             MapListView.ItemsSource = list;
 
-            var ads = await App.Database.GetBannerAdsForSectionAsnc (id);
+            var ads = await App.Database.GetBannerAdsForSectionAsync (id);
             ViewBannerAd.SetAds (ads);
         }
     }

@@ -101,21 +101,21 @@ namespace SollaRo.Forms.Views
 
         async void GoToItemDetailsWithHtml(string html)
         {
-            var dp2 = new ItemDetailsPage();
+            var detailsPage = new ItemDetailsPage();
 
-            dp2.LoadHtmlString(html);
-            await Navigation.PushAsync(dp2);
+            detailsPage.LoadHtmlString(html);
+            await Navigation.PushAsync(detailsPage);
         }
 
         async void GoToItemDetailsWithUrl(string url)
         {
-            var dp2 = new ItemDetailsPage();
+            var detailsPage = new ItemDetailsPage();
 
-            dp2.LoadUrl(url);
+            detailsPage.LoadUrl(url);
             // Throws if no current event id is stored or it is not a valid Guid, and in that case
             // no details page is pushed.
             AnalyticsTracker.TrackSelectedURL(Guid.Parse(App.StorageManager.StringForKey(AppConstants.kCurrentEventId)), url);
-            await Navigation.PushAsync(dp2);
+            await Navigation.PushAsync(detailsPage);
         }
     }
 }

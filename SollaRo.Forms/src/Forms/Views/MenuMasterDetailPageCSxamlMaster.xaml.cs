@@ -59,7 +59,7 @@ namespace SollaRo.Forms.Views
             List<MenuMasterDetailPageCSxamlMenuItem> menuItemsData = new List<MenuMasterDetailPageCSxamlMenuItem>();
             foreach (var section in sections)
             {
-                MenuMasterDetailPageCSxamlMenuItem iosMenuData = new MenuMasterDetailPageCSxamlMenuItem
+                MenuMasterDetailPageCSxamlMenuItem menuItem = new MenuMasterDetailPageCSxamlMenuItem
                 {
                     Id = id++,
                     Title = section.Name,
@@ -69,7 +69,7 @@ namespace SollaRo.Forms.Views
                     TargetType = typeof(ItemListPage),
                 };
 
-                menuItemsData.Add(iosMenuData);
+                menuItemsData.Add(menuItem);
             }
             MenuItemsListView.ItemsSource = menuItemsData;
         }

@@ -60,7 +60,7 @@ namespace SollaRo.Forms.Views
             // to handle before then.
             ScheduleDaysListView.ItemSelected += ScheduleDaysListView_ItemSelected;
 
-            var ads = await App.Database.GetBannerAdsForSectionAsnc(id);
+            var ads = await App.Database.GetBannerAdsForSectionAsync(id);
 
             ViewBannerAd.SetAds(ads);
         }

@@ -145,7 +145,7 @@ namespace SollaRo.Forms.Views
 
             ScheduleListView.ItemsSource = groups;
 
-            var bannerAds = await App.Database.GetBannerAdsForSectionAsnc(sectionId);
+            var bannerAds = await App.Database.GetBannerAdsForSectionAsync(sectionId);
             ViewBannerAd.SetAds(bannerAds);
         }
 

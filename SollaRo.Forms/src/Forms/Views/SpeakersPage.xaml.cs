@@ -291,7 +291,7 @@ namespace SollaRo.Forms.Views
 
             this.SpeakersListView.ItemsSource = groups;
 
-            var ads = await App.Database.GetBannerAdsForSectionAsnc(sectionID);
+            var ads = await App.Database.GetBannerAdsForSectionAsync(sectionID);
             this.ViewBannerAd.SetAds(ads);
         }
     }
