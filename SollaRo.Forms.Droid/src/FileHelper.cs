@@ -25,7 +25,7 @@ namespace SollaRo.Forms.Droid
 
         public void SetNavigationBarColors(string hexColor, string foregroundHexColor)
         {
-            var test = Color.FromHex(hexColor);
+            Color.FromHex(hexColor);
         }
 
         public string GetPathForDownloadedImageFromUrl(string url, List<string> directoryComponents, string filename = null, bool shouldDownload = true)

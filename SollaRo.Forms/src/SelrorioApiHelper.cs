@@ -57,9 +57,8 @@ namespace SollaRo
             {
 
             }
-            // On failure the result is 1, the same as AppSettings.AppBuildNumber, so no update is
-            // signalled.
-            return 1;
+            // On failure the result is the app's own build number, so no update is signalled.
+            return AppSettings.AppBuildNumber;
 
         }
 

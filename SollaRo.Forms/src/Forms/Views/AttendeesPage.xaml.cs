@@ -46,8 +46,6 @@ namespace SollaRo.Forms.Views
 
             var theList = await App.Database.GetAttendeesForSectionAsync(SectionID);
 
-            var theAttendeeItems = theList;
-
 			var kLastUpdate = SectionID.ToString() + "_LastUpdate";
 
 			var lastUpdate = App.StorageManager.StringForKey(kLastUpdate) ?? "0";
@@ -86,7 +84,7 @@ namespace SollaRo.Forms.Views
 
             // Grouping below relies on this sort keeping names with the same first letter
             // adjacent.
-            theAttendeeItems = theList.OrderBy(n => n.DisplayName).ToList();
+            var theAttendeeItems = theList.OrderBy(n => n.DisplayName).ToList();
 
             ListViewGroupItem<AttendeeItem> currentGroup = new ListViewGroupItem<AttendeeItem>();
 

@@ -36,7 +36,7 @@ namespace SollaRo.Forms.Views
             }
             var selectedItem = e.SelectedItem as SpeakerItem;
 
-            Models.AnalyticsTracker.TrackSelectedItem(selectedItem);
+            AnalyticsTracker.TrackSelectedItem(selectedItem);
 
             // Details are fetched once per sync: the flag is cleared only after a non-null reply,
             // so a failed fetch retries on the next open.
