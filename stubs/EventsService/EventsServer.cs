@@ -10,7 +10,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace SollaRo.EventsService
@@ -62,14 +61,14 @@ namespace SollaRo.EventsService
             }
         }
 
-        void Respond(HttpListenerContext context)
+        async Task Respond(HttpListenerContext context)
         {
             var request = context.Request;
             var response = context.Response;
             try
             {
                 Requests.Enqueue(request.RawUrl);
-                Thread.Sleep(Latency);
+                await Task.Delay(Latency);
                 var parts = request.RawUrl.Split('?')[0].Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
                 byte[] body;
                 if (parts[0] == "images")
