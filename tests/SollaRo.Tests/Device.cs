@@ -126,6 +126,7 @@ namespace SollaRo.Tests
         public async Task<T> OpenSection<T>(string title) where T : Page
         {
             var menuList = ((Forms.Views.MenuMasterDetailPageCSxamlMaster)Menu.Master).ListView;
+            await Until(() => menuList.ItemsSource != null);
             await Select<Forms.Views.MenuMasterDetailPageCSxamlMenuItem>(menuList, m => m.Title == title);
             await Until(() => Top is T);
             return (T)await Run(() => Top);
